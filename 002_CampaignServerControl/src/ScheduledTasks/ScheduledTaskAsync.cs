@@ -1,0 +1,40 @@
+using Microsoft.FSharp.Control;
+using Microsoft.FSharp.Core;
+namespace ScheduledTasks
+{
+    internal static class ScheduledTaskAsync
+    {
+        [global::System.Serializable]
+        internal sealed class ReturnTaskFunc : FSharpFunc<CampaignServerControl.Api.ScheduledTask, FSharpAsync<CampaignServerControl.Api.ScheduledTask>>
+        {
+            [global::System.Diagnostics.DebuggerNonUserCode]
+            internal ReturnTaskFunc()
+            {
+            }
+            /// <summary>
+            /// Continuation for the bind: returns the finished task as it is, so the workflow
+            /// yields exactly what the stored computation produced.
+            /// </summary>
+            public override FSharpAsync<CampaignServerControl.Api.ScheduledTask> Invoke(CampaignServerControl.Api.ScheduledTask _arg1)
+            {
+                return ExtraTopLevelOperators.DefaultAsyncBuilder.Return<CampaignServerControl.Api.ScheduledTask>(_arg1);
+            }
+        }
+        [global::System.Serializable]
+        internal sealed class BindTaskFunc : FSharpFunc<Unit, FSharpAsync<CampaignServerControl.Api.ScheduledTask>>
+        {
+            public FSharpAsync<CampaignServerControl.Api.ScheduledTask> Task;
+            [global::System.Diagnostics.DebuggerNonUserCode]
+            internal BindTaskFunc(FSharpAsync<CampaignServerControl.Api.ScheduledTask> task)
+            {
+                this.Task = task;
+            }
+            public override FSharpAsync<CampaignServerControl.Api.ScheduledTask> Invoke(Unit unitVar)
+            {
+                // Binding here, not in the constructor, means the stored computation starts only
+                // when the workflow runs, and again on every run.
+                return ExtraTopLevelOperators.DefaultAsyncBuilder.Bind<CampaignServerControl.Api.ScheduledTask, CampaignServerControl.Api.ScheduledTask>(Task, new ScheduledTaskAsync.ReturnTaskFunc());
+            }
+        }
+    }
+}

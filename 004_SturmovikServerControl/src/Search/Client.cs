@@ -1,0 +1,192 @@
+using System;
+using System.Linq;
+using System.Diagnostics;
+using System.Collections.Generic;
+using System.Numerics;
+using WebSharper;
+
+namespace Search
+{
+    internal static class SearchView
+    {
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        internal static readonly global::WebSharper.UI.Next.Elt Root;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        internal static readonly global::WebSharper.UI.Next.Var<string> PatternInput;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        internal static readonly global::WebSharper.UI.Next.Var<string> GuidInput;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        internal static readonly global::WebSharper.UI.Next.Var<Microsoft.FSharp.Collections.FSharpList<global::System.Tuple<string, string, string>>> PlaneRows;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        internal static readonly global::WebSharper.UI.Next.View<global::WebSharper.UI.Next.Elt> PlaneTable;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        internal static readonly global::System.Collections.Generic.IEnumerable<global::WebSharper.UI.Next.Doc> SearchForm;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        internal static readonly global::WebSharper.UI.Next.Attr[] NoAttributes;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        internal static int Counter;
+
+        static SearchView()
+        {
+            // Both inputs start empty rather than null, so later string handling never meets a
+            // null value before the user types.
+            PatternInput = global::WebSharper.UI.Next.Var.Create<string>("");
+            GuidInput = global::WebSharper.UI.Next.Var.Create<string>("");
+            // Starts as the empty list, so the first render shows no rows instead of waiting for
+            // data.
+            PlaneRows = global::WebSharper.UI.Next.Var.Create<Microsoft.FSharp.Collections.FSharpList<global::System.Tuple<string, string, string>>>(Microsoft.FSharp.Collections.FSharpList<global::System.Tuple<string, string, string>>.Empty);
+            // The table is re-rendered through PlaneTableRenderer each time Client.aen.View
+            // changes. It is not driven by PlaneRows, so setting PlaneRows alone does not redraw
+            // this table.
+            PlaneTable = global::WebSharper.UI.Next.View.Map<Microsoft.FSharp.Collections.FSharpList<global::System.Tuple<string, string, string>>, global::WebSharper.UI.Next.Elt>(new SturmovikServerControl.Client.PlaneTableRenderer(), SturmovikServerControl.Client.aen.View);
+            // The form holds a pattern input, a Guid input and a submit button handled by
+            // SearchClickHandler. After the form comes the embedded view from Client.aeo, so
+            // results render below it. Each label's "for" value must match its input's "id"
+            // ("idPattern", "idGuid"), or clicking the label no longer focuses the field. The Guid
+            // placeholder is only a format hint shown in the empty box and is never sent anywhere.
+            SearchForm = Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Doc>.Cons(global::WebSharper.UI.Next.Doc.Element("form", (IEnumerable<global::WebSharper.UI.Next.Attr>)Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Attr>.Cons(global::WebSharper.UI.Next.Attr.Create("class", "form-inline"), Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Attr>.Empty), (IEnumerable<global::WebSharper.UI.Next.Doc>)Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Doc>.Cons(global::WebSharper.UI.Next.Doc.Element("label", (IEnumerable<global::WebSharper.UI.Next.Attr>)Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Attr>.Cons(global::WebSharper.UI.Next.Attr.Create("for", "idPattern"), Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Attr>.Cons(global::WebSharper.UI.Next.Attr.Create("class", "form-control-label"), Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Attr>.Empty)), (IEnumerable<global::WebSharper.UI.Next.Doc>)Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Doc>.Cons(global::WebSharper.UI.Next.Doc.TextNode("Pattern"), Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Doc>.Empty)), Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Doc>.Cons(global::WebSharper.UI.Next.Client.Doc.Input((IEnumerable<global::WebSharper.UI.Next.Attr>)Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Attr>.Cons(global::WebSharper.UI.Next.Attr.Create("class", "form-control"), Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Attr>.Cons(global::WebSharper.UI.Next.Attr.Create("id", "idPattern"), Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Attr>.Cons(global::WebSharper.UI.Next.Attr.Create("placeholder", "playername"), Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Attr>.Empty))), SturmovikServerControl.Client.ael), Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Doc>.Cons(global::WebSharper.UI.Next.Doc.Element("label", (IEnumerable<global::WebSharper.UI.Next.Attr>)Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Attr>.Cons(global::WebSharper.UI.Next.Attr.Create("for", "idGuid"), Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Attr>.Cons(global::WebSharper.UI.Next.Attr.Create("class", "form-control-label"), Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Attr>.Empty)), (IEnumerable<global::WebSharper.UI.Next.Doc>)Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Doc>.Cons(global::WebSharper.UI.Next.Doc.TextNode("Guid"), Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Doc>.Empty)), Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Doc>.Cons(global::WebSharper.UI.Next.Client.Doc.Input((IEnumerable<global::WebSharper.UI.Next.Attr>)Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Attr>.Cons(global::WebSharper.UI.Next.Attr.Create("class", "form-control"), Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Attr>.Cons(global::WebSharper.UI.Next.Attr.Create("id", "idGuid"), Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Attr>.Cons(global::WebSharper.UI.Next.Attr.Create("placeholder", "39cee87c-0783-4f28-b1ce-ce805d44c021"), Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Attr>.Empty))), SturmovikServerControl.Client.aem), Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Doc>.Cons(global::WebSharper.UI.Next.Client.Doc.Button("Search", (IEnumerable<global::WebSharper.UI.Next.Attr>)Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Attr>.Cons(global::WebSharper.UI.Next.Attr.Create("type", "submit"), Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Attr>.Cons(global::WebSharper.UI.Next.Attr.Create("class", "btn btn-primary"), Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Attr>.Empty)), new SturmovikServerControl.Client.SearchClickHandler()), Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Doc>.Empty)))))), Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Doc>.Cons(global::WebSharper.UI.Next.Client.Doc.EmbedView<global::WebSharper.UI.Next.Elt>(SturmovikServerControl.Client.aeo), Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Doc>.Empty));
+            NoAttributes = new global::WebSharper.UI.Next.Attr[0];
+            // Root is built once, when the type is first used. Every reference to it shares the
+            // same element tree rather than getting a fresh copy.
+            Root = global::WebSharper.UI.Next.Doc.Element("div", (IEnumerable<global::WebSharper.UI.Next.Attr>)SturmovikServerControl.Client.aeq, SturmovikServerControl.Client.aep);
+        }
+    }
+}
+namespace SturmovikServerControl
+{
+    public static partial class Client
+    {
+        internal sealed partial class PlaneTableBuilder : global::Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Collections.FSharpMap<string, Microsoft.FSharp.Collections.FSharpMap<string, float>>, global::Microsoft.FSharp.Control.FSharpAsync<global::WebSharper.UI.Next.Elt>>
+        {
+            /// <summary>
+            /// Builds a two-column table from the fetched map. The header row is "Airfield" and
+            /// "Planes(number/health)", and the body has one row per entry of the outer map. An
+            /// empty map still yields the header with an empty tbody.
+            /// </summary>
+            public override global::Microsoft.FSharp.Control.FSharpAsync<global::WebSharper.UI.Next.Elt> Invoke(Microsoft.FSharp.Collections.FSharpMap<string, Microsoft.FSharp.Collections.FSharpMap<string, float>> _arg3)
+            {
+                var i = "table";
+                var m = Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Attr>.Cons(global::WebSharper.UI.Next.Attr.Create("class", "table"), Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Attr>.Empty);
+                global::WebSharper.UI.Next.Elt a;
+                global::System.Collections.Generic.IEnumerable<global::WebSharper.UI.Next.Doc> b, c, d;
+                var f = global::Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Doc>.Cons(global::WebSharper.UI.Next.Doc.TextNode("Airfield"), Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Doc>.Empty);
+                // Each element gets its own empty attribute array instead of sharing one, so no
+                // element's attribute collection is shared with another.
+                var g = new global::WebSharper.UI.Next.Attr[] { };
+                var n = global::WebSharper.UI.Next.Doc.Element("th", (IEnumerable<global::WebSharper.UI.Next.Attr>)g, f);
+                f = global::Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Doc>.Cons(global::WebSharper.UI.Next.Doc.TextNode("Planes(number/health)"), Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Doc>.Empty);
+                g = new global::WebSharper.UI.Next.Attr[] { };
+                d = global::Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Doc>.Cons(n, Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Doc>.Cons(global::WebSharper.UI.Next.Doc.Element("th", (IEnumerable<global::WebSharper.UI.Next.Attr>)g, f), Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Doc>.Empty));
+                g = new global::WebSharper.UI.Next.Attr[] { };
+                c = global::Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Doc>.Cons(global::WebSharper.UI.Next.Doc.Element("tr", (IEnumerable<global::WebSharper.UI.Next.Attr>)g, d), Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Doc>.Empty);
+                g = new global::WebSharper.UI.Next.Attr[] { };
+                var p = global::WebSharper.UI.Next.Doc.Element("thead", (IEnumerable<global::WebSharper.UI.Next.Attr>)g, c);
+                // ToList runs the row enumerator to completion right here, so every row exists
+                // before the table element is created and the enumeration happens only once. The
+                // null and 0 arguments are the enumerator's starting state.
+                b = Microsoft.FSharp.Collections.SeqModule.ToList<global::WebSharper.UI.Next.Doc>((IEnumerable<global::WebSharper.UI.Next.Doc>)new Client.PlaneRowEnumerable(_arg3, null, null, null, null, 0, null));
+                g = new global::WebSharper.UI.Next.Attr[] { };
+                // The thead must come before the tbody in this list, because the list order is the
+                // order of the child nodes.
+                a = global::WebSharper.UI.Next.Doc.Element(i, (IEnumerable<global::WebSharper.UI.Next.Attr>)m, (IEnumerable<global::WebSharper.UI.Next.Doc>)global::Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Doc>.Cons(p, Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Doc>.Cons(global::WebSharper.UI.Next.Doc.Element("tbody", (IEnumerable<global::WebSharper.UI.Next.Attr>)g, b), Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Doc>.Empty)));
+                // The table is already complete at this point. The async only hands it back, so
+                // nothing is computed later when it is started.
+                return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<global::WebSharper.UI.Next.Elt>(new Client.ElementAsyncStart(a));
+            }
+        }
+
+        /// <summary>
+        /// Chains the server fetch to the table builder: the fetch runs first, then its result map
+        /// goes to the binder. Errors and cancellation travel through the activation context, so a
+        /// failed fetch never reaches the builder.
+        /// </summary>
+        [global::System.Serializable]
+        internal sealed class PlaneTableAsyncBinder : global::Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Control.AsyncActivation<global::WebSharper.UI.Next.Elt>, global::Microsoft.FSharp.Control.AsyncReturn>
+        {
+            [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+            public global::Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Collections.FSharpMap<string, Microsoft.FSharp.Collections.FSharpMap<string, float>>> computation;
+
+            [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+            public global::Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Collections.FSharpMap<string, Microsoft.FSharp.Collections.FSharpMap<string, float>>, global::Microsoft.FSharp.Control.FSharpAsync<global::WebSharper.UI.Next.Elt>> binder;
+
+            [global::System.Diagnostics.DebuggerNonUserCode]
+            internal PlaneTableAsyncBinder(global::Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Collections.FSharpMap<string, Microsoft.FSharp.Collections.FSharpMap<string, float>>> computation, global::Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Collections.FSharpMap<string, Microsoft.FSharp.Collections.FSharpMap<string, float>>, global::Microsoft.FSharp.Control.FSharpAsync<global::WebSharper.UI.Next.Elt>> binder)
+            {
+                this.computation = computation;
+                this.binder = binder;
+            }
+
+            public override global::Microsoft.FSharp.Control.AsyncReturn Invoke(global::Microsoft.FSharp.Control.AsyncActivation<global::WebSharper.UI.Next.Elt> ctxt)
+            {
+                // Bind starts the computation only when this activation is invoked. Each
+                // invocation therefore performs the fetch again.
+                return global::Microsoft.FSharp.Control.AsyncPrimitives.Bind<global::WebSharper.UI.Next.Elt, Microsoft.FSharp.Collections.FSharpMap<string, Microsoft.FSharp.Collections.FSharpMap<string, float>>>(ctxt, computation, binder);
+            }
+        }
+
+        /// <summary>
+        /// Holds the instance and player name so the fetch can be deferred until the async actually
+        /// runs.
+        /// </summary>
+        [global::System.Serializable]
+        internal sealed class ReservedPlanesAsync : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::WebSharper.UI.Next.Elt>>
+        {
+            public string instance;
+
+            public string playerName;
+
+            [global::System.Diagnostics.DebuggerNonUserCode]
+            internal ReservedPlanesAsync(string instance, string playerName)
+            {
+                this.instance = instance;
+                this.playerName = playerName;
+            }
+
+            public override global::Microsoft.FSharp.Control.FSharpAsync<global::WebSharper.UI.Next.Elt> Invoke(global::Microsoft.FSharp.Core.Unit unitVar)
+            {
+                // This only creates the server call's async. No request is made until the bound
+                // computation is started.
+                var a = Server.getReservedPlanes(instance, playerName);
+                global::Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Collections.FSharpMap<string, Microsoft.FSharp.Collections.FSharpMap<string, float>>, global::Microsoft.FSharp.Control.FSharpAsync<global::WebSharper.UI.Next.Elt>> b = new Client.PlaneTableBuilder();
+                // The result is still a cold async. Nothing runs until Doc.Async starts it.
+                return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<global::WebSharper.UI.Next.Elt>(new Client.PlaneTableAsyncBinder(a, b));
+            }
+        }
+
+        /// <summary>
+        /// Produces the reserved-planes view for one player of the captured instance.
+        /// </summary>
+        [global::System.Serializable]
+        internal sealed class ReservedPlanesView : global::Microsoft.FSharp.Core.FSharpFunc<string, global::WebSharper.UI.Next.Doc>
+        {
+            public string instance;
+
+            [global::System.Diagnostics.DebuggerNonUserCode]
+            internal ReservedPlanesView(string instance)
+            {
+                this.instance = instance;
+            }
+
+            public override global::WebSharper.UI.Next.Doc Invoke(string playerName)
+            {
+                // Two asynchronously filled parts are placed in a fixed order: first the part from
+                // ReservedPlanesDocAsync, then the plane table. Wrapping each in Delay means its
+                // server work starts only when Doc.Async runs it, not while this list is being
+                // built. The two parts load independently, so either one can appear before the
+                // other.
+                var a = global::Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Doc>.Cons(global::WebSharper.UI.Next.Client.Doc.Async<global::WebSharper.UI.Next.Doc>(global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<global::WebSharper.UI.Next.Doc>(new Client.ReservedPlanesDocAsync(instance, playerName))), Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Doc>.Cons(global::WebSharper.UI.Next.Client.Doc.Async<global::WebSharper.UI.Next.Elt>(global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<global::WebSharper.UI.Next.Elt>(new Client.ReservedPlanesAsync(instance, playerName))), Microsoft.FSharp.Collections.FSharpList<global::WebSharper.UI.Next.Doc>.Empty));
+                var b = new global::WebSharper.UI.Next.Attr[] { };
+                // The wrapper div has no attributes, so any styling comes from the parent or the
+                // children.
+                return global::WebSharper.UI.Next.Doc.Element("div", (IEnumerable<global::WebSharper.UI.Next.Attr>)b, a);
+            }
+        }
+    }
+}
