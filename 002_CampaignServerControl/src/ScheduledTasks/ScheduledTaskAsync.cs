@@ -36,5 +36,22 @@ namespace ScheduledTasks
                 return ExtraTopLevelOperators.DefaultAsyncBuilder.Bind<CampaignServerControl.Api.ScheduledTask, CampaignServerControl.Api.ScheduledTask>(Task, new ScheduledTaskAsync.ReturnTaskFunc());
             }
         }
+        [global::System.Serializable]
+        internal sealed class BindContinuationFunc : FSharpFunc<Unit, FSharpAsync<CampaignServerControl.Api.ScheduledTask>>
+        {
+            public FSharpFunc<CampaignServerControl.Api.ScheduledTask, FSharpAsync<CampaignServerControl.Api.ScheduledTask>> Continuation;
+            public FSharpAsync<CampaignServerControl.Api.ScheduledTask> Action;
+            [global::System.Diagnostics.DebuggerNonUserCode]
+            internal BindContinuationFunc(FSharpFunc<CampaignServerControl.Api.ScheduledTask, FSharpAsync<CampaignServerControl.Api.ScheduledTask>> continuation, FSharpAsync<CampaignServerControl.Api.ScheduledTask> action)
+            {
+                this.Continuation = continuation;
+                this.Action = action;
+            }
+            public override FSharpAsync<CampaignServerControl.Api.ScheduledTask> Invoke(Unit unitVar)
+            {
+                // Runs the stored action, then hands the task it yields to the continuation.
+                return ExtraTopLevelOperators.DefaultAsyncBuilder.Bind<CampaignServerControl.Api.ScheduledTask, CampaignServerControl.Api.ScheduledTask>(Action, Continuation);
+            }
+        }
     }
 }

@@ -72,7 +72,7 @@ namespace CampaignServerControl.Api
         {
             // The trigger time is read from the UTC clock when the entry is created, not when it
             // runs. Delay defers building t until the scheduler starts the returned async.
-            return NewSomeTask(DateTime.UtcNow, ExtraTopLevelOperators.DefaultAsyncBuilder.Delay(new TaskClosures.Scheduling.DelayStart(t)), description);
+            return NewSomeTask(DateTime.UtcNow, ExtraTopLevelOperators.DefaultAsyncBuilder.Delay(new ScheduledTasks.ScheduledTaskAsync.BindTaskFunc(t)), description);
         }
 
         public ScheduledTask ContinueWith(FSharpFunc<ScheduledTask, FSharpAsync<ScheduledTask>> cont)
@@ -84,7 +84,7 @@ namespace CampaignServerControl.Api
                 var t = (SomeTask)this;
                 // Only the action is replaced: the trigger time and description are carried over,
                 // and the new action is built lazily through Delay, so cont is not invoked here.
-                return NewSomeTask(t.item1, ExtraTopLevelOperators.DefaultAsyncBuilder.Delay(new TaskClosures.Scheduling.DelayContinuation(cont, t.item2)), t.item3);
+                return NewSomeTask(t.item1, ExtraTopLevelOperators.DefaultAsyncBuilder.Delay(new ScheduledTasks.ScheduledTaskAsync.BindContinuationFunc(cont, t.item2)), t.item3);
             }
             else
             {
