@@ -535,12 +535,12 @@ namespace SturmovikServerControl
             }
 
             /// <summary>
-            /// Server.getSchedule is called on every invocation, so each reload starts from a fresh
+            /// Server.listScheduledMissions is called on every invocation, so each reload starts from a fresh
             /// call. vList is set only after that call completes.
             /// </summary>
             public override FSharpAsync<Unit> Invoke(Unit unitVar)
             {
-                FSharpAsync<FSharpList<Tuple<Tuple<string, int>, string, string>>> computation = Server.getSchedule();
+                FSharpAsync<FSharpList<Tuple<Tuple<string, int>, string, string>>> computation = Server.listScheduledMissions();
                 FSharpFunc<FSharpList<Tuple<Tuple<string, int>, string, string>>, FSharpAsync<Unit>> binder = new ScheduleListSetter(this.vList);
                 return AsyncPrimitives.MakeAsync<Unit>(new BindScheduleFetchAsync(computation, binder));
             }

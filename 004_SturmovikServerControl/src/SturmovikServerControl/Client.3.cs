@@ -290,7 +290,7 @@ namespace SturmovikServerControl
 
       public override FSharpAsync<Unit> Invoke(Unit unitVar)
       {
-        var v = Server.getSchedule();
+        var v = Server.listScheduledMissions();
         FSharpFunc<FSharpList<Tuple<Tuple<string, int>, string, string>>, FSharpAsync<Unit>> setList = new SetScheduleList(vList);
         return AsyncPrimitives.MakeAsync<Unit>( new BindScheduleListAsyncStep( v, setList ) );
       }
@@ -363,7 +363,7 @@ namespace SturmovikServerControl
       /// </summary>
       public override FSharpAsync<Unit> Invoke(Unit previous)
       {
-        var v = Server.getSchedule();
+        var v = Server.listScheduledMissions();
         FSharpFunc<FSharpList<Tuple<Tuple<string, int>, string, string>>, FSharpAsync<Unit>> setList = new ApplyFetchedScheduleList(vList);
         return AsyncPrimitives.MakeAsync<Unit>( new BindApplyScheduleAsyncStep( v, setList ) );
       }

@@ -25,7 +25,7 @@ namespace SturmovikServerControl
 
 			public override FSharpAsync<Unit> Invoke(Unit _arg2)
 			{
-				return AsyncPrimitives.MakeAsync<Unit>(new AsyncBodyStep());
+				return AsyncPrimitives.MakeAsync<Unit>(new AsyncCompletion());
 			}
 		}
 
@@ -281,7 +281,7 @@ namespace SturmovikServerControl
 					Elt guidCell = Doc.Element("td", array, cellChildren);
 					// Each starter receives the row's guid now, so the button keeps that value
 					// after the per-row fields are cleared in state 2.
-					IEnumerable<Doc> actionButtons = FSharpList<Doc>.Cons(ClientDoc.Button("Ban day", FSharpList<Attr>.Cons(Attr.Create("class", "btn btn-secondary"), FSharpList<Attr>.Empty), new BanDayStarter(guid)), FSharpList<Doc>.Cons(ClientDoc.Button("Ban month", FSharpList<Attr>.Cons(Attr.Create("class", "btn btn-secondary"), FSharpList<Attr>.Empty), new BanMonthStarter(guid)), FSharpList<Doc>.Cons(ClientDoc.Button("Clear", FSharpList<Attr>.Cons(Attr.Create("class", "btn btn-secondary"), FSharpList<Attr>.Empty), new UnbanUserStarter(guid)), FSharpList<Doc>.Empty)));
+					IEnumerable<Doc> actionButtons = FSharpList<Doc>.Cons(ClientDoc.Button("Ban day", FSharpList<Attr>.Cons(Attr.Create("class", "btn btn-secondary"), FSharpList<Attr>.Empty), new BanPlayerAction(guid)), FSharpList<Doc>.Cons(ClientDoc.Button("Ban month", FSharpList<Attr>.Cons(Attr.Create("class", "btn btn-secondary"), FSharpList<Attr>.Empty), new BanMonthStarter(guid)), FSharpList<Doc>.Cons(ClientDoc.Button("Clear", FSharpList<Attr>.Cons(Attr.Create("class", "btn btn-secondary"), FSharpList<Attr>.Empty), new UnbanUserStarter(guid)), FSharpList<Doc>.Empty)));
 					array = new Attr[0];
 					IEnumerable<Doc> rowChildren = FSharpList<Doc>.Cons(dateCell, FSharpList<Doc>.Cons(nameCell, FSharpList<Doc>.Cons(guidCell, FSharpList<Doc>.Cons(Doc.Element("td", array, actionButtons), FSharpList<Doc>.Empty))));
 					array = new Attr[0];
@@ -417,9 +417,9 @@ namespace SturmovikServerControl
 
 			public override FSharpAsync<Unit> Invoke(FSharpList<Tuple<string, string, string>> _arg4)
 			{
-				// Var.Set updates every view bound to Client.aen, so the table re-renders with the
+				// Var.Set updates every view bound to SearchView.PlaneRows, so the table re-renders with the
 				// new list.
-				Var.Set<FSharpList<Tuple<string, string, string>>>(Client.aen, _arg4);
+				Var.Set<FSharpList<Tuple<string, string, string>>>(Search.SearchView.PlaneRows, _arg4);
 				return ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
 			}
 		}

@@ -13,6 +13,7 @@ using Schedule;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
+using static SturmovikServerControl.Entry;
 
 namespace SturmovikServerControl
 {
@@ -26,7 +27,7 @@ namespace SturmovikServerControl
         {
             async Task<FSharpList<Tuple<string, string>>> run()
             {
-                if (ServerState.queues.TryGetValue(instance, out var queue))
+                if (ServerState.MessageQueues.TryGetValue(instance, out var queue))
                 {
                     var optArr = await FSharpAsync.StartAsTask(
                         queue.Run(LazyExtensions.Create<FSharpAsync<FSharpOption<PlayerData[]>>>(new PlayerListRequest(queue))),
@@ -41,6 +42,7 @@ namespace SturmovikServerControl
                         // Each player becomes a (Name, PlayerId) pair; an empty array yields an
                         // empty list, not the failure branch.
                         var tupleArr = players.Select(pd => new Tuple<string, string>(pd.Name, pd.PlayerId)).ToArray();
+                        UserStore.RecordSeen(tupleArr);
                         return ListModule.OfArray(tupleArr);
                     }
                     else
@@ -73,7 +75,7 @@ namespace SturmovikServerControl
             var context = WebSharper.Web.Remoting.GetContext();
             async Task<bool> run()
             {
-                if (ServerState.queues.TryGetValue(instance, out var queue))
+                if (ServerState.MessageQueues.TryGetValue(instance, out var queue))
                 {
                     info("Server.scheduleMission", $"time = {time}, filename = {filename}");
                     var uid = await FSharpAsync.StartAsTask(context.UserSession.GetLoggedInUser(), null, null);
@@ -91,7 +93,7 @@ namespace SturmovikServerControl
                             {
                                 // The result reflects only whether the scheduler accepted the
                                 // post, not whether the file exists or later opens.
-                                return ServerState.scheduler.TryPost(instance, time, ScheduledAction.NewOpenSDS(filename), $"Open SDS '{filename}'");
+                                return ServerState.Scheduler.TryPost(instance, time, ScheduledAction.NewOpenSDS(filename), $"Open SDS '{filename}'");
                             }
                             else
                             {
@@ -131,7 +133,7 @@ namespace SturmovikServerControl
                 {
                     if (ServerState.isAdmin(uid))
                     {
-                        return ServerState.scheduler.TryPost(instance, time, ScheduledAction.NewBroadcast(message), "Broadcast");
+                        return ServerState.Scheduler.TryPost(instance, time, ScheduledAction.NewBroadcast(message), "Broadcast");
                     }
                     else
                     {

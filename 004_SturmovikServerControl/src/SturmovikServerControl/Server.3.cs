@@ -5,6 +5,7 @@ using Microsoft.FSharp.Core;
 using RConClient;
 using WebSharper;
 using WebSharper.Web;
+using static SturmovikServerControl.Entry;
 
 namespace SturmovikServerControl
 {
@@ -41,6 +42,7 @@ namespace SturmovikServerControl
             return Tuple.Create(Tuple.Create(server, idx), msg, string.Format("{0}: {1}", server, path));
         }
 
+        [Remote]
         public static FSharpAsync<FSharpList<Tuple<Tuple<string, int>, string, string>>> listScheduledMissions()
         {
             debug(
@@ -52,7 +54,7 @@ namespace SturmovikServerControl
                 // can list different missions.
                 var msg = ListModule.Map(
                     FuncConvert.FromFunc<Tuple<string, int, DateTime, string>, Tuple<Tuple<string, int>, string, string>>(ScheduledActionMapper),
-                    ServerState.scheduler.Actions);
+                    ServerState.Scheduler.Actions);
                 return ExtraTopLevelOperators.DefaultAsyncBuilder.Return(msg);
             });
         }
@@ -72,7 +74,7 @@ namespace SturmovikServerControl
                     // entry records the refusal.
                     if (ServerState.isAdmin(user))
                     {
-                        ServerState.scheduler.Cancel(missionName, slotIndex);
+                        ServerState.Scheduler.Cancel(missionName, slotIndex);
                         return ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
                     }
                     info("Server.scheduledMission", "User not admin");
@@ -89,7 +91,7 @@ namespace SturmovikServerControl
                 ClientMessageQueue queue;
                 // An unknown instance name is logged as an error and completes normally, so the
                 // caller sees no failure.
-                if (ServerState.queues.TryGetValue(instance, out queue))
+                if (ServerState.MessageQueues.TryGetValue(instance, out queue))
                 {
                     return BindAsync(context.UserSession.GetLoggedInUser(), user =>
                     {
@@ -114,39 +116,14 @@ namespace SturmovikServerControl
         }
 
         [Rpc]
-        public static FSharpAsync<Unit> sendOffLoadServerInput(FSharpOption<Tuple<string, string>> serverData, string serverInput, IContext context)
+        public static FSharpAsync<Unit> sendOffLoadServerInput(string instance)
         {
-            // In F#, None is null at runtime, so a non-null value here means Some.
-            if (serverData != null)
+            debug("Server.sendOffLoadServerInput", string.Format("server: {0}", instance));
+            // The instance's configured offload input goes through sendServerInput, which checks
+            // the queue and the admin when the returned async runs.
+            if (ServerState.InstancesByName.TryGetValue(instance, out var configuration))
             {
-                string server = serverData.Value.Item1;
-                string token = serverData.Value.Item2;
-                debug("Server.sendOffLoadServerInput", string.Format("token: {0}, server: {1}", token, server));
-                // This and the token lookup run when the RPC method is called, before the returned
-                // async starts and before the admin check. The queue is looked up by token, not by
-                // server name.
-                ServerState.ensureMachineQueue(server, token);
-                ClientMessageQueue queue;
-                if (ServerState.queues.TryGetValue(token, out queue))
-                {
-                    return DelayAsync(() =>
-                        BindAsync(context.UserSession.GetLoggedInUser(), user =>
-                        {
-                            if (ServerState.isAdmin(user))
-                            {
-                                var run = queue.Run(new Lazy<FSharpAsync<string>>(() => queue.Client.ServerInput(serverInput)));
-                                return BindAsync(run, response =>
-                                {
-                                    verbose("Server.sendOffLoadServerInput", string.Format("ServerInput response: {0}", response));
-                                    return ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
-                                });
-                            }
-                            info("Server.sendOffLoadServerInput", "User is not admin");
-                            return ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
-                        }));
-                }
-                error("Server.sendOffLoadServerInput", string.Format("No such server queue {0}", token));
-                return ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
+                return sendServerInput(instance, configuration.OffLoadServerInput, Remoting.GetContext());
             }
             warning("Server.sendServerInput", "No queue info");
             return ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();

@@ -5,6 +5,7 @@ namespace SturmovikServerControl
     using Microsoft.FSharp.Control;
     using Microsoft.FSharp.Collections;
     using RConClient;
+    using static SturmovikServerControl.Entry;
 
     public static partial class Server {
         internal sealed partial class ServerStatusRequest : FSharpFunc<Unit, FSharpAsync<int>> {
@@ -159,7 +160,7 @@ namespace SturmovikServerControl
                 ClientMessageQueue queue = null;
                 // Instances are looked up by name in the shared queue table at the moment the
                 // async runs, not when the lookup object is created.
-                bool found = ServerState.queues.TryGetValue(instance, out queue);
+                bool found = ServerState.MessageQueues.TryGetValue(instance, out queue);
                 if (found) {
                     // Delay keeps the queue request from being built until the async is started,
                     // so the try-with wrapped around it also catches failures raised while
@@ -325,7 +326,7 @@ namespace SturmovikServerControl
 
             public override FSharpAsync<float> Invoke(Unit unit) {
                 ClientMessageQueue queue = null;
-                bool found = ServerState.queues.TryGetValue(instance, out queue);
+                bool found = ServerState.MessageQueues.TryGetValue(instance, out queue);
                 if (found) {
                     FSharpAsync<float> query = ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<float>(new SpsQueryWorkflow(queue));
                     // Only the found-instance path gets the error handler; the unknown-instance

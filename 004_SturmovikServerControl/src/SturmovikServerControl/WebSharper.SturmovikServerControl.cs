@@ -5,13 +5,13 @@ namespace SturmovikServerControl
         internal sealed partial class NoOpAsyncFunc : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit>>
         {
             /// <summary>
-            /// Builds the search request from aem.Value and ael.Value and pairs it with
+            /// Builds the search request from SearchView.GuidInput and PatternInput and pairs it with
             /// ResultsVarSetter, which receives the list of string triples from searchUser. The
             /// values are read each time this runs, not when the handler was built.
             /// </summary>
             public override Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> Invoke(Microsoft.FSharp.Core.Unit unitVar)
             {
-                Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Collections.FSharpList<System.Tuple<string, string, string>>> a = SturmovikServerControl.Server.searchUser(aem.Value, ael.Value);
+                Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Collections.FSharpList<System.Tuple<string, string, string>>> a = SturmovikServerControl.Server.searchUser(Search.SearchView.GuidInput.Value, Search.SearchView.PatternInput.Value);
                 Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Collections.FSharpList<System.Tuple<string, string, string>>, Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit>> b = new ResultsVarSetter();
                 // Nothing is sent until the returned async is started. If searchUser throws,
                 // ResultsVarSetter is not reached.
@@ -33,7 +33,7 @@ namespace SturmovikServerControl
 
             public override Microsoft.FSharp.Core.Unit Invoke(Microsoft.FSharp.Core.Unit unitVar0)
             {
-                // Delay keeps the search body from running until Start runs it, so aem and ael are
+                // Delay keeps the search body from running until Start runs it, so the inputs are
                 // read at click time.
                 Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> a = Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Microsoft.FSharp.Core.Unit>((Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit>>)new SturmovikServerControl.Client.NoOpAsyncFunc());
                 // A null option passes no cancellation token, so the default token applies. Start

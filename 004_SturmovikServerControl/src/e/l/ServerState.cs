@@ -7,7 +7,7 @@ using NLog;
 using static Microsoft.FSharp.Core.ExtraTopLevelOperators;
 using FSConfig = Configuration;
 
-namespace e.l
+namespace SturmovikServerControl
 {
     internal static partial class ServerState
     {
@@ -26,17 +26,6 @@ namespace e.l
 
         internal static readonly FSharpList<FSConfig.InstanceConfiguration> Instances = AppConfiguration.Instances;
 
-        /// <summary>
-        /// Holds one message queue per configured instance, keyed by instance name. The dictionary
-        /// built by CreateDictionary is read-only, so it cannot be added to after startup.
-        /// </summary>
-        internal static readonly IDictionary<string, RConClient.ClientMessageQueue> MessageQueues =
-            CreateDictionary(
-                SeqModule.Map(
-                    FSharpFunc<FSConfig.InstanceConfiguration, Tuple<string, RConClient.ClientMessageQueue>>.FromConverter(
-                        instance => Tuple.Create(instance.Name, RConControl.messageQueue(serverInstanceTable, instance.Name))),
-                    Instances));
-
         internal static readonly FSharpList<FSConfig.InstanceConfiguration> ActiveInstances = AppConfiguration.Instances;
 
         /// <summary>
@@ -48,6 +37,17 @@ namespace e.l
                     FSharpFunc<FSConfig.InstanceConfiguration, Tuple<string, FSConfig.InstanceConfiguration>>.FromConverter(
                         instance => new Tuple<string, FSConfig.InstanceConfiguration>(instance.Name, instance)),
                     ActiveInstances));
+
+        /// <summary>
+        /// Holds one message queue per configured instance, keyed by instance name. The dictionary
+        /// built by CreateDictionary is read-only, so it cannot be added to after startup.
+        /// </summary>
+        internal static readonly IDictionary<string, RConClient.ClientMessageQueue> MessageQueues =
+            CreateDictionary(
+                SeqModule.Map(
+                    FSharpFunc<FSConfig.InstanceConfiguration, Tuple<string, RConClient.ClientMessageQueue>>.FromConverter(
+                        instance => Tuple.Create(instance.Name, RConControl.messageQueue(InstancesByName, instance.Name))),
+                    Instances));
 
         internal static readonly FSharpList<FSConfig.InstanceConfiguration> Servers = AppConfiguration.Instances;
 
@@ -87,5 +87,13 @@ namespace e.l
         /// Not readonly and starts at 0.
         /// </summary>
         internal static int PendingCount;
+
+        internal const string AdminUser = "admin";
+
+        /// <summary>True only for a session logged in as the admin.</summary>
+        internal static bool isAdmin(FSharpOption<string> user)
+        {
+            return user != null && user.Value == AdminUser;
+        }
     }
 }
