@@ -49,8 +49,8 @@ public static partial class Program
         string pwd = Console.ReadLine();
 
         // The minimum is six characters as counted by string.Length, so "abcdef" is accepted and
-        // "abcde" is rejected. Nothing is written to the file when the check fails.
-        if (pwd.Length >= 6)
+        // "abcde" is rejected, as is a closed input. Nothing is written to the file when the check fails.
+        if (pwd != null && pwd.Length >= 6)
         {
             string hash = getPasswordHash(pwd);
             // Only the hash is stored; every other setting keeps the value read by Load, so Save
