@@ -19,10 +19,10 @@ public static partial class PartialDateTime
 		{
 			// int.Parse throws OverflowException when the digit run is longer than an int can
 			// hold, so a very long number fails instead of returning None.
-			int num = int.Parse(match.Value);
-			return FSharpOption<Tuple<int, string>>.Some(new Tuple<int, string>(num, text.Substring(match.Value.Length)));
+			int number = int.Parse(match.Value);
+			return FSharpOption<Tuple<int, string>>.Some(new Tuple<int, string>(number, text.Substring(match.Value.Length)));
 		}
-		return (FSharpOption<Tuple<int, string>>)null;
+		return null;
 	}
 
 	/// <summary>
@@ -31,31 +31,25 @@ public static partial class PartialDateTime
 	/// </summary>
 	internal static FSharpOption<TimeSpec> ParseTimeSpec(FSharpList<int> prev, string s)
 	{
-		FSharpOption<Tuple<int, string>> fSharpOption = TryParseLeadingNumber(s);
-		if (fSharpOption == null)
+		FSharpOption<Tuple<int, string>> number = TryParseLeadingNumber(s);
+		if (number == null)
 		{
-			return (FSharpOption<TimeSpec>)null;
+			return null;
 		}
-		FSharpOption<Tuple<int, string>> fSharpOption2 = fSharpOption;
-		string text = fSharpOption2.Value.Item2;
-		int item = fSharpOption2.Value.Item1;
-		string strB = text.Trim();
+		string text = number.Value.Item2;
+		int minute = number.Value.Item1;
+		string rest = text.Trim();
 		// TailOrNull is null only for the empty list, so this is the check that prev is non-empty
 		// before its head is read.
 		if (prev.TailOrNull != null)
 		{
-			FSharpList<int> val = prev;
-			FSharpList<int> val2;
-			int num;
-			if (string.Equals(strB, ""))
+			if (string.Equals(rest, ""))
 			{
-				val2 = val.TailOrNull;
-				num = val.HeadOrDefault;
 				// No month part is passed here, even when prev holds more than one value.
-				return acw(item, val2, num, (FSharpOption<MonthSpec>)null);
+				return BuildTimeSpec(minute, prev.TailOrNull, prev.HeadOrDefault, null);
 			}
 		}
-		return (FSharpOption<TimeSpec>)null;
+		return null;
 	}
 
 	/// <summary>
@@ -68,23 +62,23 @@ public static partial class PartialDateTime
 		// instant.
 		DateTime utcNow = DateTime.UtcNow;
 		FSharpOption<DateSpec> date = timeSpec.Date;
-		int value;
+		int year;
 		if (date != null && date.Value.Month != null && date.Value.Month.Value.Year != null)
 		{
-			value = date.Value.Month.Value.Year.Value;
+			year = date.Value.Month.Value.Year.Value;
 		}
 		else
 		{
-			value = utcNow.Year;
+			year = utcNow.Year;
 		}
-		int value2;
+		int month;
 		if (date != null && date.Value.Month != null)
 		{
-			value2 = date.Value.Month.Value.MonthOfYear;
+			month = date.Value.Month.Value.MonthOfYear;
 		}
 		else
 		{
-			value2 = utcNow.Month;
+			month = utcNow.Month;
 		}
 		int day;
 		if (date != null)
@@ -98,7 +92,7 @@ public static partial class PartialDateTime
 		// Throws ArgumentOutOfRangeException when the parts do not form a real date. For example,
 		// day 31 taken with a filled-in April fails, and so does an hour of 24 or more or a minute
 		// of 60 or more. Seconds are always 0.
-		return new DateTime(value, value2, day, timeSpec.Hour, timeSpec.Minute, 0, DateTimeKind.Utc);
+		return new DateTime(year, month, day, timeSpec.Hour, timeSpec.Minute, 0, DateTimeKind.Utc);
 	}
 
 	/// <summary>

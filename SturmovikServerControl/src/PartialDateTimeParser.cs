@@ -45,7 +45,7 @@ public static partial class PartialDateTime
 	/// Builds the TimeSpec from the minute, the hour and the date parts read before them, last
 	/// first ([day; month; year]); month carries the month part once it is built.
 	/// </summary>
-	internal static FSharpOption<TimeSpec> acw(int minute, FSharpList<int> dateParts, int hour, FSharpOption<MonthSpec> month)
+	internal static FSharpOption<TimeSpec> BuildTimeSpec(int minute, FSharpList<int> dateParts, int hour, FSharpOption<MonthSpec> month)
 	{
 		switch (dateParts.Length)
 		{
@@ -56,7 +56,7 @@ public static partial class PartialDateTime
 			case 2:
 			case 3:
 				FSharpOption<int> year = dateParts.Length == 3 ? FSharpOption<int>.Some(dateParts.Tail.Tail.Head) : null;
-				return acw(minute, FSharpList<int>.Cons(dateParts.Head, FSharpList<int>.Empty), hour, FSharpOption<MonthSpec>.Some(new MonthSpec(dateParts.Tail.Head, year)));
+				return BuildTimeSpec(minute, FSharpList<int>.Cons(dateParts.Head, FSharpList<int>.Empty), hour, FSharpOption<MonthSpec>.Some(new MonthSpec(dateParts.Tail.Head, year)));
 			default:
 				return null;
 		}

@@ -53,7 +53,7 @@ static class Fx
         ServerState.Scheduler.TakeDue(DateTime.MaxValue);
         File.Delete(UserStore.FileName);
         File.Delete(StateFile);
-        WebSharper.UI.Next.Var.Set(Search.SearchView.PlaneRows, FSharpList<Tuple<string, string, string>>.Empty);
+        WebSharper.UI.Next.Var.Set(Search.SearchView.ResultRows, FSharpList<Tuple<string, string, string>>.Empty);
         Game.Stop();
         Game = new GameServer(Game.Port, "rcon", "pw", Players);
         Game.Start();

@@ -15,9 +15,9 @@ namespace ScheduledTasks
             /// Continuation for the bind: returns the finished task as it is, so the workflow
             /// yields exactly what the stored computation produced.
             /// </summary>
-            public override FSharpAsync<CampaignServerControl.Api.ScheduledTask> Invoke(CampaignServerControl.Api.ScheduledTask _arg1)
+            public override FSharpAsync<CampaignServerControl.Api.ScheduledTask> Invoke(CampaignServerControl.Api.ScheduledTask task)
             {
-                return ExtraTopLevelOperators.DefaultAsyncBuilder.Return<CampaignServerControl.Api.ScheduledTask>(_arg1);
+                return ExtraTopLevelOperators.DefaultAsyncBuilder.Return<CampaignServerControl.Api.ScheduledTask>(task);
             }
         }
         [global::System.Serializable]

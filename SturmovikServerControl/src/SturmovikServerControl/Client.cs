@@ -23,7 +23,7 @@ namespace SturmovikServerControl
 			{
 			}
 
-			public override FSharpAsync<Unit> Invoke(Unit _arg2)
+			public override FSharpAsync<Unit> Invoke(Unit result)
 			{
 				return AsyncPrimitives.MakeAsync<Unit>(new AsyncCompletion());
 			}
@@ -87,7 +87,7 @@ namespace SturmovikServerControl
 				this.guid = guid;
 			}
 
-			public override Unit Invoke(Unit unitVar0)
+			public override Unit Invoke(Unit unitVar)
 			{
 				// Delay defers Server.banUser until the computation runs, so every click starts a
 				// fresh server call instead of reusing one.
@@ -124,7 +124,7 @@ namespace SturmovikServerControl
 			{
 			}
 
-			public override FSharpAsync<Unit> Invoke(Unit _arg3)
+			public override FSharpAsync<Unit> Invoke(Unit result)
 			{
 				return AsyncPrimitives.MakeAsync<Unit>(new AsyncCompletion());
 			}
@@ -182,7 +182,7 @@ namespace SturmovikServerControl
 				this.guid = guid;
 			}
 
-			public override Unit Invoke(Unit unitVar0)
+			public override Unit Invoke(Unit unitVar)
 			{
 				// Like the ban starters, this defers the call and returns without waiting, so the
 				// row shows no result of the unban.
@@ -265,7 +265,7 @@ namespace SturmovikServerControl
 				{
 					matchValue = enumerator.Current;
 					// The tuple is laid out as (date, name, guid); the cells below must follow the
-					// Date, Name, Guid header order in PlaneTableRenderer.
+					// Date, Name, Guid header order in ResultTableRenderer.
 					name = matchValue.Item2;
 					guid = matchValue.Item3;
 					date = matchValue.Item1;
@@ -370,10 +370,10 @@ namespace SturmovikServerControl
 		}
 
 		[Serializable]
-		internal sealed class PlaneTableRenderer : FSharpFunc<FSharpList<Tuple<string, string, string>>, Elt>
+		internal sealed class ResultTableRenderer : FSharpFunc<FSharpList<Tuple<string, string, string>>, Elt>
 		{
 			[DebuggerNonUserCode]
-			internal PlaneTableRenderer()
+			internal ResultTableRenderer()
 			{
 			}
 
@@ -415,11 +415,11 @@ namespace SturmovikServerControl
 			{
 			}
 
-			public override FSharpAsync<Unit> Invoke(FSharpList<Tuple<string, string, string>> _arg4)
+			public override FSharpAsync<Unit> Invoke(FSharpList<Tuple<string, string, string>> results)
 			{
-				// Var.Set updates every view bound to SearchView.PlaneRows, so the table re-renders with the
+				// Var.Set updates every view bound to SearchView.ResultRows, so the table re-renders with the
 				// new list.
-				Var.Set<FSharpList<Tuple<string, string, string>>>(Search.SearchView.PlaneRows, _arg4);
+				Var.Set<FSharpList<Tuple<string, string, string>>>(Search.SearchView.ResultRows, results);
 				return ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
 			}
 		}
@@ -451,10 +451,10 @@ namespace SturmovikServerControl
 		}
 
 		[Serializable]
-		internal sealed partial class NoOpAsyncFunc : FSharpFunc<Unit, FSharpAsync<Unit>>
+		internal sealed partial class SearchWorkflow : FSharpFunc<Unit, FSharpAsync<Unit>>
 		{
 			[DebuggerNonUserCode]
-			internal NoOpAsyncFunc()
+			internal SearchWorkflow()
 			{
 			}
 		}

@@ -37,7 +37,7 @@ namespace SturmovikServerControl
 
         internal sealed partial class BanPlayerAction
         {
-            public override Unit Invoke(Unit unitVar0)
+            public override Unit Invoke(Unit unitVar)
             {
                 FSharpAsync.Start(ExtraTopLevelOperators.DefaultAsyncBuilder.Delay(new BanPlayerForDay(playerId)), null);
                 return null;

@@ -8,7 +8,7 @@ namespace SturmovikServerControl
 
   public static partial class Client
   {
-    internal sealed partial class ControlState : FSharpFunc<Unit, FSharpAsync<Unit>>
+    internal sealed partial class AddEntryWorkflow : FSharpFunc<Unit, FSharpAsync<Unit>>
     {
       public override FSharpAsync<Unit> Invoke(Unit unitVar)
       {
@@ -80,11 +80,11 @@ namespace SturmovikServerControl
         this.vChoice = vChoice;
       }
 
-      public override Unit Invoke(Unit unitVar0)
+      public override Unit Invoke(Unit unitVar)
       {
-        // Delay makes ControlState read the inputs when the work starts rather than when it is
+        // Delay makes AddEntryWorkflow read the inputs when the work starts rather than when it is
         // built.
-        var work = ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Unit>( new ControlState(vInstance, vTime, vMission, vReason, vBroadcast, vStatus, vList, vChoice) );
+        var work = ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Unit>( new AddEntryWorkflow(vInstance, vTime, vMission, vReason, vBroadcast, vStatus, vList, vChoice) );
         // Fire and forget, with a null cancellation token: the click returns before the server
         // answers, and the outcome reaches the page only through vStatus and vList.
         FSharpAsync.Start(work, null);
@@ -163,7 +163,7 @@ namespace SturmovikServerControl
       {
       }
 
-      public override Unit Invoke(Unit unitVar0)
+      public override Unit Invoke(Unit unitVar)
       {
         // Same pattern as AddEntryAction, but no status or list is updated when it finishes.
         var work = ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Unit>( new RequestTerminationWorkflow() );
@@ -234,7 +234,7 @@ namespace SturmovikServerControl
         this.vTime = vTime;
       }
 
-      public override Unit Invoke(Unit unitVar0)
+      public override Unit Invoke(Unit unitVar)
       {
         var work = ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Unit>( new FetchNowWorkflow(vTime) );
         FSharpAsync.Start(work, null);
@@ -305,7 +305,7 @@ namespace SturmovikServerControl
         this.vList = vList;
       }
 
-      public override Unit Invoke(Unit unitVar0)
+      public override Unit Invoke(Unit unitVar)
       {
         // Manual reload of the list; nothing is written to vStatus.
         var work = ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Unit>( new FetchScheduleWorkflow(vList) );

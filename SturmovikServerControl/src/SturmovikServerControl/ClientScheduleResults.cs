@@ -78,15 +78,13 @@ namespace SturmovikServerControl
                 {
                     return 1;
                 }
-                int num = this._tag;
-                int num2 = obj._tag;
-                if (num == num2)
+                if (this._tag == obj._tag)
                 {
                     return 0;
                 }
                 // Gives the tag difference itself, not just -1 or 1, so callers must test only the
                 // sign.
-                return num - num2;
+                return this._tag - obj._tag;
             }
 
             public int CompareTo(object obj)
@@ -101,26 +99,24 @@ namespace SturmovikServerControl
             {
                 // Same rule as the typed CompareTo, and the comparer is never consulted. An
                 // argument of the wrong type throws on this cast.
-                Client.ScheduledEvent event2 = (Client.ScheduledEvent)obj;
+                Client.ScheduledEvent other = (Client.ScheduledEvent)obj;
                 if (this == null)
                 {
-                    if ((Client.ScheduledEvent)obj == null)
+                    if (other == null)
                     {
                         return 0;
                     }
                     return -1;
                 }
-                if ((Client.ScheduledEvent)obj == null)
+                if (other == null)
                 {
                     return 1;
                 }
-                int num = this._tag;
-                int num2 = event2._tag;
-                if (num == num2)
+                if (this._tag == other._tag)
                 {
                     return 0;
                 }
-                return num - num2;
+                return this._tag - other._tag;
             }
 
             /// <summary>
@@ -151,14 +147,12 @@ namespace SturmovikServerControl
                 {
                     return (obj == null);
                 }
-                Client.ScheduledEvent event2 = obj as Client.ScheduledEvent;
-                if (event2 == null)
+                Client.ScheduledEvent other = obj as Client.ScheduledEvent;
+                if (other == null)
                 {
                     return false;
                 }
-                int num = this._tag;
-                int num2 = event2._tag;
-                return (num == num2);
+                return this._tag == other._tag;
             }
 
             public bool Equals(Client.ScheduledEvent obj)
@@ -171,9 +165,7 @@ namespace SturmovikServerControl
                 {
                     return false;
                 }
-                int num = this._tag;
-                int num2 = obj._tag;
-                return (num == num2);
+                return this._tag == obj._tag;
             }
 
             /// <summary>
@@ -209,11 +201,10 @@ namespace SturmovikServerControl
             /// True clears the status line, so a success also wipes an earlier failure message.
             /// False writes the failure text. The returned async does no further work.
             /// </summary>
-            public override FSharpAsync<Unit> Invoke(bool _arg1)
+            public override FSharpAsync<Unit> Invoke(bool scheduled)
             {
-                Var<string> vStatus = this.vStatus;
                 string str;
-                if (_arg1)
+                if (scheduled)
                 {
                     str = "";
                 }
@@ -233,15 +224,15 @@ namespace SturmovikServerControl
         internal sealed class BindScheduleResultAsync : FSharpFunc<AsyncActivation<Unit>, AsyncReturn>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpAsync<bool> @computation;
+            public FSharpAsync<bool> computation;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<bool, FSharpAsync<Unit>> @binder;
+            public FSharpFunc<bool, FSharpAsync<Unit>> binder;
 
             [DebuggerNonUserCode]
             internal BindScheduleResultAsync(FSharpAsync<bool> computation, FSharpFunc<bool, FSharpAsync<Unit>> binder)
             {
-                this.@computation = @computation;
-                this.@binder = @binder;
+                this.computation = computation;
+                this.binder = binder;
             }
 
             /// <summary>
@@ -251,7 +242,7 @@ namespace SturmovikServerControl
             /// </summary>
             public override AsyncReturn Invoke(AsyncActivation<Unit> ctxt)
             {
-                return AsyncPrimitives.Bind<Unit, bool>(ctxt, this.@computation, this.@binder);
+                return AsyncPrimitives.Bind<Unit, bool>(ctxt, this.computation, this.binder);
             }
         }
 
@@ -269,11 +260,10 @@ namespace SturmovikServerControl
                 this.vStatus = vStatus;
             }
 
-            public override FSharpAsync<Unit> Invoke(bool _arg2)
+            public override FSharpAsync<Unit> Invoke(bool scheduled)
             {
-                Var<string> vStatus = this.vStatus;
                 string str;
-                if (_arg2)
+                if (scheduled)
                 {
                     str = "";
                 }
@@ -290,15 +280,15 @@ namespace SturmovikServerControl
         internal sealed class BindBroadcastResultAsync : FSharpFunc<AsyncActivation<Unit>, AsyncReturn>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpAsync<bool> @computation;
+            public FSharpAsync<bool> computation;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<bool, FSharpAsync<Unit>> @binder;
+            public FSharpFunc<bool, FSharpAsync<Unit>> binder;
 
             [DebuggerNonUserCode]
             internal BindBroadcastResultAsync(FSharpAsync<bool> computation, FSharpFunc<bool, FSharpAsync<Unit>> binder)
             {
-                this.@computation = @computation;
-                this.@binder = @binder;
+                this.computation = computation;
+                this.binder = binder;
             }
 
             /// <summary>
@@ -307,7 +297,7 @@ namespace SturmovikServerControl
             /// </summary>
             public override AsyncReturn Invoke(AsyncActivation<Unit> ctxt)
             {
-                return AsyncPrimitives.Bind<Unit, bool>(ctxt, this.@computation, this.@binder);
+                return AsyncPrimitives.Bind<Unit, bool>(ctxt, this.computation, this.binder);
             }
         }
 
@@ -325,11 +315,10 @@ namespace SturmovikServerControl
                 this.vStatus = vStatus;
             }
 
-            public override FSharpAsync<Unit> Invoke(bool _arg3)
+            public override FSharpAsync<Unit> Invoke(bool scheduled)
             {
-                Var<string> vStatus = this.vStatus;
                 string str;
-                if (_arg3)
+                if (scheduled)
                 {
                     str = "";
                 }
@@ -346,15 +335,15 @@ namespace SturmovikServerControl
         internal sealed class BindShutdownResultAsync : FSharpFunc<AsyncActivation<Unit>, AsyncReturn>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpAsync<bool> @computation;
+            public FSharpAsync<bool> computation;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<bool, FSharpAsync<Unit>> @binder;
+            public FSharpFunc<bool, FSharpAsync<Unit>> binder;
 
             [DebuggerNonUserCode]
             internal BindShutdownResultAsync(FSharpAsync<bool> computation, FSharpFunc<bool, FSharpAsync<Unit>> binder)
             {
-                this.@computation = @computation;
-                this.@binder = @binder;
+                this.computation = computation;
+                this.binder = binder;
             }
 
             /// <summary>
@@ -362,7 +351,7 @@ namespace SturmovikServerControl
             /// </summary>
             public override AsyncReturn Invoke(AsyncActivation<Unit> ctxt)
             {
-                return AsyncPrimitives.Bind<Unit, bool>(ctxt, this.@computation, this.@binder);
+                return AsyncPrimitives.Bind<Unit, bool>(ctxt, this.computation, this.binder);
             }
         }
 
@@ -380,11 +369,10 @@ namespace SturmovikServerControl
                 this.vStatus = vStatus;
             }
 
-            public override FSharpAsync<Unit> Invoke(bool _arg4)
+            public override FSharpAsync<Unit> Invoke(bool scheduled)
             {
-                Var<string> vStatus = this.vStatus;
                 string str;
-                if (_arg4)
+                if (scheduled)
                 {
                     str = "";
                 }
@@ -401,15 +389,15 @@ namespace SturmovikServerControl
         internal sealed class BindCampaignStateResetResultAsync : FSharpFunc<AsyncActivation<Unit>, AsyncReturn>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpAsync<bool> @computation;
+            public FSharpAsync<bool> computation;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<bool, FSharpAsync<Unit>> @binder;
+            public FSharpFunc<bool, FSharpAsync<Unit>> binder;
 
             [DebuggerNonUserCode]
             internal BindCampaignStateResetResultAsync(FSharpAsync<bool> computation, FSharpFunc<bool, FSharpAsync<Unit>> binder)
             {
-                this.@computation = @computation;
-                this.@binder = @binder;
+                this.computation = computation;
+                this.binder = binder;
             }
 
             /// <summary>
@@ -417,7 +405,7 @@ namespace SturmovikServerControl
             /// </summary>
             public override AsyncReturn Invoke(AsyncActivation<Unit> ctxt)
             {
-                return AsyncPrimitives.Bind<Unit, bool>(ctxt, this.@computation, this.@binder);
+                return AsyncPrimitives.Bind<Unit, bool>(ctxt, this.computation, this.binder);
             }
         }
 
@@ -435,11 +423,10 @@ namespace SturmovikServerControl
                 this.vStatus = vStatus;
             }
 
-            public override FSharpAsync<Unit> Invoke(bool _arg5)
+            public override FSharpAsync<Unit> Invoke(bool scheduled)
             {
-                Var<string> vStatus = this.vStatus;
                 string str;
-                if (_arg5)
+                if (scheduled)
                 {
                     str = "";
                 }
@@ -456,15 +443,15 @@ namespace SturmovikServerControl
         internal sealed class BindCampaignEngineStartResultAsync : FSharpFunc<AsyncActivation<Unit>, AsyncReturn>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpAsync<bool> @computation;
+            public FSharpAsync<bool> computation;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<bool, FSharpAsync<Unit>> @binder;
+            public FSharpFunc<bool, FSharpAsync<Unit>> binder;
 
             [DebuggerNonUserCode]
             internal BindCampaignEngineStartResultAsync(FSharpAsync<bool> computation, FSharpFunc<bool, FSharpAsync<Unit>> binder)
             {
-                this.@computation = @computation;
-                this.@binder = @binder;
+                this.computation = computation;
+                this.binder = binder;
             }
 
             /// <summary>
@@ -472,7 +459,7 @@ namespace SturmovikServerControl
             /// </summary>
             public override AsyncReturn Invoke(AsyncActivation<Unit> ctxt)
             {
-                return AsyncPrimitives.Bind<Unit, bool>(ctxt, this.@computation, this.@binder);
+                return AsyncPrimitives.Bind<Unit, bool>(ctxt, this.computation, this.binder);
             }
         }
 
@@ -491,9 +478,9 @@ namespace SturmovikServerControl
             /// Replaces the whole list with the rows received. Nothing from the previous list is
             /// kept, and an empty result empties the displayed schedule.
             /// </summary>
-            public override FSharpAsync<Unit> Invoke(FSharpList<Tuple<Tuple<string, int>, string, string>> _arg6)
+            public override FSharpAsync<Unit> Invoke(FSharpList<Tuple<Tuple<string, int>, string, string>> entries)
             {
-                Var.Set<FSharpList<Tuple<Tuple<string, int>, string, string>>>(this.vList, _arg6);
+                Var.Set<FSharpList<Tuple<Tuple<string, int>, string, string>>>(this.vList, entries);
                 return ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
             }
         }
@@ -502,15 +489,15 @@ namespace SturmovikServerControl
         internal sealed class BindScheduleFetchAsync : FSharpFunc<AsyncActivation<Unit>, AsyncReturn>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpAsync<FSharpList<Tuple<Tuple<string, int>, string, string>>> @computation;
+            public FSharpAsync<FSharpList<Tuple<Tuple<string, int>, string, string>>> computation;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<FSharpList<Tuple<Tuple<string, int>, string, string>>, FSharpAsync<Unit>> @binder;
+            public FSharpFunc<FSharpList<Tuple<Tuple<string, int>, string, string>>, FSharpAsync<Unit>> binder;
 
             [DebuggerNonUserCode]
             internal BindScheduleFetchAsync(FSharpAsync<FSharpList<Tuple<Tuple<string, int>, string, string>>> computation, FSharpFunc<FSharpList<Tuple<Tuple<string, int>, string, string>>, FSharpAsync<Unit>> binder)
             {
-                this.@computation = @computation;
-                this.@binder = @binder;
+                this.computation = computation;
+                this.binder = binder;
             }
 
             /// <summary>
@@ -519,7 +506,7 @@ namespace SturmovikServerControl
             /// </summary>
             public override AsyncReturn Invoke(AsyncActivation<Unit> ctxt)
             {
-                return AsyncPrimitives.Bind<Unit, FSharpList<Tuple<Tuple<string, int>, string, string>>>(ctxt, this.@computation, this.@binder);
+                return AsyncPrimitives.Bind<Unit, FSharpList<Tuple<Tuple<string, int>, string, string>>>(ctxt, this.computation, this.binder);
             }
         }
 
@@ -550,21 +537,21 @@ namespace SturmovikServerControl
         internal sealed class ConstantAsync : FSharpFunc<Unit, FSharpAsync<Unit>>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpAsync<Unit> @computation2;
+            public FSharpAsync<Unit> computation;
 
             [DebuggerNonUserCode]
-            internal ConstantAsync(FSharpAsync<Unit> computation2)
+            internal ConstantAsync(FSharpAsync<Unit> computation)
             {
-                this.@computation2 = @computation2;
+                this.computation = computation;
             }
 
             /// <summary>
             /// Returns the same async object on every call. An F# async describes work rather than
             /// running it, so each caller that starts it runs that work again.
             /// </summary>
-            public override FSharpAsync<Unit> Invoke(Unit unitVar0)
+            public override FSharpAsync<Unit> Invoke(Unit unitVar)
             {
-                return this.@computation2;
+                return this.computation;
             }
         }
 
@@ -572,29 +559,29 @@ namespace SturmovikServerControl
         internal sealed class SequenceAsync : FSharpFunc<AsyncActivation<Unit>, AsyncReturn>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpAsync<Unit> @computation1;
+            public FSharpAsync<Unit> computation;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<Unit, FSharpAsync<Unit>> part2;
+            public FSharpFunc<Unit, FSharpAsync<Unit>> binder;
 
             [DebuggerNonUserCode]
-            internal SequenceAsync(FSharpAsync<Unit> computation1, FSharpFunc<Unit, FSharpAsync<Unit>> part2)
+            internal SequenceAsync(FSharpAsync<Unit> computation, FSharpFunc<Unit, FSharpAsync<Unit>> binder)
             {
-                this.@computation1 = @computation1;
-                this.part2 = part2;
+                this.computation = computation;
+                this.binder = binder;
             }
 
             /// <summary>
-            /// part2 starts only after computation1 finishes. It is skipped if computation1 fails
+            /// binder starts only after computation finishes. It is skipped if computation fails
             /// or is cancelled.
             /// </summary>
             public override AsyncReturn Invoke(AsyncActivation<Unit> ctxt)
             {
-                return AsyncPrimitives.Bind<Unit, Unit>(ctxt, this.@computation1, this.part2);
+                return AsyncPrimitives.Bind<Unit, Unit>(ctxt, this.computation, this.binder);
             }
         }
 
         [Serializable]
-        internal sealed partial class ControlState : FSharpFunc<Unit, FSharpAsync<Unit>>
+        internal sealed partial class AddEntryWorkflow : FSharpFunc<Unit, FSharpAsync<Unit>>
         {
             /// <summary>
             /// Reactive cells shared by the panel. Setting one updates every view bound to it.
@@ -619,7 +606,7 @@ namespace SturmovikServerControl
             public Var<SturmovikServerControl.Client.ScheduledEvent> vChoice;
 
             [DebuggerNonUserCode]
-            internal ControlState(Var<string> vInstance, Var<string> vTime, Var<string> vMission, Var<string> vReason, Var<string> vBroadcast, Var<string> vStatus, Var<FSharpList<Tuple<Tuple<string, int>, string, string>>> vList, Var<SturmovikServerControl.Client.ScheduledEvent> vChoice)
+            internal AddEntryWorkflow(Var<string> vInstance, Var<string> vTime, Var<string> vMission, Var<string> vReason, Var<string> vBroadcast, Var<string> vStatus, Var<FSharpList<Tuple<Tuple<string, int>, string, string>>> vList, Var<SturmovikServerControl.Client.ScheduledEvent> vChoice)
             {
                 this.vInstance = vInstance;
                 this.vTime = vTime;

@@ -2,7 +2,7 @@ namespace SturmovikServerControl
 {
     public static partial class Client
     {
-        internal sealed partial class NoOpAsyncFunc : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit>>
+        internal sealed partial class SearchWorkflow : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit>>
         {
             /// <summary>
             /// Builds the search request from SearchView.GuidInput and PatternInput and pairs it with
@@ -31,11 +31,11 @@ namespace SturmovikServerControl
             {
             }
 
-            public override Microsoft.FSharp.Core.Unit Invoke(Microsoft.FSharp.Core.Unit unitVar0)
+            public override Microsoft.FSharp.Core.Unit Invoke(Microsoft.FSharp.Core.Unit unitVar)
             {
                 // Delay keeps the search body from running until Start runs it, so the inputs are
                 // read at click time.
-                Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> a = Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Microsoft.FSharp.Core.Unit>((Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit>>)new SturmovikServerControl.Client.NoOpAsyncFunc());
+                Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> a = Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Microsoft.FSharp.Core.Unit>((Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit>>)new SturmovikServerControl.Client.SearchWorkflow());
                 // A null option passes no cancellation token, so the default token applies. Start
                 // does not wait: the search finishes or fails after this handler has returned.
                 Microsoft.FSharp.Control.FSharpAsync.Start(a, (Microsoft.FSharp.Core.FSharpOption<global::System.Threading.CancellationToken>)null);
@@ -61,10 +61,10 @@ namespace SturmovikServerControl
                 this.vPlayers = vPlayers;
             }
 
-            public override Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> Invoke(Microsoft.FSharp.Collections.FSharpList<System.Tuple<string, string>> _arg3)
+            public override Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> Invoke(Microsoft.FSharp.Collections.FSharpList<System.Tuple<string, string>> players)
             {
                 // Setting the Var pushes the new list to every view bound to vPlayers.
-                WebSharper.UI.Next.Var.Set<Microsoft.FSharp.Collections.FSharpList<System.Tuple<string, string>>>(vPlayers, _arg3);
+                WebSharper.UI.Next.Var.Set<Microsoft.FSharp.Collections.FSharpList<System.Tuple<string, string>>>(vPlayers, players);
                 // Zero completes at once with unit, which ends the round.
                 return Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
             }
@@ -117,12 +117,12 @@ namespace SturmovikServerControl
                 this.vPlayers = vPlayers;
             }
 
-            public override Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> Invoke(string _arg2)
+            public override Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> Invoke(string status)
             {
                 // Status is written before the player list is requested. A slow or throwing
                 // getPlayerList still leaves the new status shown, while the players keep their
                 // previous value.
-                WebSharper.UI.Next.Var.Set<string>(vStatus, _arg2);
+                WebSharper.UI.Next.Var.Set<string>(vStatus, status);
                 // This request starts only when the returned async runs, after the status is
                 // already written.
                 Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Collections.FSharpList<System.Tuple<string, string>>> a = SturmovikServerControl.Server.getPlayerList(instance);
@@ -182,11 +182,11 @@ namespace SturmovikServerControl
                 this.vPlayers = vPlayers;
             }
 
-            public override Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> Invoke(float _arg1)
+            public override Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> Invoke(float sps)
             {
                 // "%3.1f" keeps one decimal and pads to at least three characters. For example,
                 // 12.34 becomes "12.3" and 7 becomes "7.0".
-                WebSharper.UI.Next.Var.Set<string>(vSps, Microsoft.FSharp.Core.PrintfModule.PrintFormatToStringThen<Microsoft.FSharp.Core.FSharpFunc<float, string>>((Microsoft.FSharp.Core.PrintfFormat<Microsoft.FSharp.Core.FSharpFunc<float, string>, Microsoft.FSharp.Core.Unit, string, string>)new Microsoft.FSharp.Core.PrintfFormat<Microsoft.FSharp.Core.FSharpFunc<float, string>, Microsoft.FSharp.Core.Unit, string, string, float>("%3.1f")).Invoke((float)_arg1));
+                WebSharper.UI.Next.Var.Set<string>(vSps, Microsoft.FSharp.Core.PrintfModule.PrintFormatToStringThen<Microsoft.FSharp.Core.FSharpFunc<float, string>>((Microsoft.FSharp.Core.PrintfFormat<Microsoft.FSharp.Core.FSharpFunc<float, string>, Microsoft.FSharp.Core.Unit, string, string>)new Microsoft.FSharp.Core.PrintfFormat<Microsoft.FSharp.Core.FSharpFunc<float, string>, Microsoft.FSharp.Core.Unit, string, string, float>("%3.1f")).Invoke(sps));
                 // The rate is written before the status is requested. A failure further down
                 // leaves a fresh rate next to the older status and players.
                 Microsoft.FSharp.Control.FSharpAsync<string> a = SturmovikServerControl.Server.getStatus(instance);
@@ -270,7 +270,7 @@ namespace SturmovikServerControl
                 this.instance = instance;
             }
 
-            public override Microsoft.FSharp.Core.Unit Invoke(Microsoft.FSharp.Core.Unit unitVar0)
+            public override Microsoft.FSharp.Core.Unit Invoke(Microsoft.FSharp.Core.Unit unitVar)
             {
                 // Nothing here waits for or reads the outcome of this call.
                 Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> a = SturmovikServerControl.Server.sendOffLoadServerInput(instance);
@@ -329,7 +329,7 @@ namespace SturmovikServerControl
             {
             }
 
-            public override Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> Invoke(Microsoft.FSharp.Core.Unit _arg5)
+            public override Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> Invoke(Microsoft.FSharp.Core.Unit result)
             {
                 return Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<Microsoft.FSharp.Core.Unit>((Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Control.AsyncActivation<Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Control.AsyncReturn>)new SturmovikServerControl.Client.SucceedUnit());
             }
@@ -371,7 +371,7 @@ namespace SturmovikServerControl
             {
             }
 
-            public override Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> Invoke(Microsoft.FSharp.Core.Unit _arg4)
+            public override Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> Invoke(Microsoft.FSharp.Core.Unit result)
             {
                 // 60000 ms is 60 s. The wait starts only after the update has finished, so the gap
                 // between round starts is 60 s plus the round's own run time. For example, a round
@@ -485,7 +485,7 @@ namespace SturmovikServerControl
             {
             }
 
-            public override Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> Invoke(Microsoft.FSharp.Core.Unit _arg6)
+            public override Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> Invoke(Microsoft.FSharp.Core.Unit result)
             {
                 return Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<Microsoft.FSharp.Core.Unit>((Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Control.AsyncActivation<Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Control.AsyncReturn>)new SturmovikServerControl.Client.SucceedUnitAsync());
             }

@@ -118,7 +118,7 @@ namespace SturmovikServerControl
             public override FSharpOption<FSharpAsync<string>> Invoke(Exception exception) {
                 // The handler always returns Some, so every exception type is handled and none is
                 // rethrown.
-                return FSharpOption<FSharpAsync<string>>.Some(zt(exception));
+                return FSharpOption<FSharpAsync<string>>.Some(failedStatus(exception));
             }
         }
 
@@ -285,7 +285,7 @@ namespace SturmovikServerControl
             public override FSharpOption<FSharpAsync<float>> Invoke(Exception exception) {
                 // Every exception is turned into a result here, so the SPS async completes
                 // normally even when the server call throws.
-                return FSharpOption<FSharpAsync<float>>.Some(zu(exception));
+                return FSharpOption<FSharpAsync<float>>.Some(failedSps(exception));
             }
         }
 

@@ -30,13 +30,13 @@ namespace SturmovikServerControl
             }
         }
 
-        internal static FSharpAsync<string> zt(Exception e)
+        internal static FSharpAsync<string> failedStatus(Exception e)
         {
             error("getStatus", e.ToString());
             return AsyncPrimitives.MakeAsync(new FailedStatusResult());
         }
 
-        internal static FSharpAsync<float> zu(Exception e)
+        internal static FSharpAsync<float> failedSps(Exception e)
         {
             error("getSps", e.ToString());
             return AsyncPrimitives.MakeAsync(new DefaultSpsResult());
