@@ -154,7 +154,7 @@ namespace RConClient
             var other = (StepPerSecData)obj;
             if (this != null)
             {
-                if ((StepPerSecData)obj != null)
+                if (other != null)
                 {
                     int c;
                     float left = current;
@@ -192,7 +192,7 @@ namespace RConClient
             }
             else
             {
-                if ((StepPerSecData)obj != null)
+                if (other != null)
                 {
                     return -1;
                 }
@@ -364,7 +364,6 @@ namespace RConClient
                 if (obj != null)
                 {
                     int result;
-                    IComparer genericComparer = LanguagePrimitives.GenericComparer;
                     int left = status;
                     int right = obj.status;
                     if (left >= right)
@@ -387,7 +386,6 @@ namespace RConClient
                         }
                         else
                         {
-                            genericComparer = LanguagePrimitives.GenericComparer;
                             bool leftAuthed = authed;
                             bool rightAuthed = obj.authed;
                             // When status is equal, authed breaks the tie with false ordering
@@ -433,7 +431,7 @@ namespace RConClient
             var other = (MyStatus)obj;
             if (this != null)
             {
-                if ((MyStatus)obj != null)
+                if (other != null)
                 {
                     int c;
                     int left = status;
@@ -482,7 +480,7 @@ namespace RConClient
             }
             else
             {
-                if ((MyStatus)obj != null)
+                if (other != null)
                 {
                     return -1;
                 }
@@ -687,7 +685,6 @@ namespace RConClient
                 if (obj != null)
                 {
                     int result;
-                    IComparer genericComparer = LanguagePrimitives.GenericComparer;
                     int left = clientId;
                     int right = obj.clientId;
                     if (left >= right)
@@ -744,7 +741,7 @@ namespace RConClient
             var other = (PlayerData)obj;
             if (this != null)
             {
-                if ((PlayerData)obj != null)
+                if (other != null)
                 {
                     int result;
                     int left = clientId;
@@ -782,7 +779,7 @@ namespace RConClient
             }
             else
             {
-                if ((PlayerData)obj != null)
+                if (other != null)
                 {
                     return -1;
                 }
@@ -798,17 +795,14 @@ namespace RConClient
             if (this != null)
             {
                 int hash = 0;
-                string profileIdText = profileId;
                 // A null string adds 0, so a null name folds the same as a name whose hash is 0;
                 // equality still tells them apart. string.GetHashCode is not guaranteed stable
                 // across runtimes or processes, so values from this method should not be stored.
-                int profileIdHash = (profileIdText != null ? profileIdText.GetHashCode() : 0);
+                int profileIdHash = (profileId != null ? profileId.GetHashCode() : 0);
                 hash = -1640531527 + (profileIdHash + ((hash << 6) + (hash >> 2)));
-                string playerIdText = playerId;
-                int playerIdHash = (playerIdText != null ? playerIdText.GetHashCode() : 0);
+                int playerIdHash = (playerId != null ? playerId.GetHashCode() : 0);
                 hash = -1640531527 + (playerIdHash + ((hash << 6) + (hash >> 2)));
-                string nameText = name;
-                int nameHash = (nameText != null ? nameText.GetHashCode() : 0);
+                int nameHash = (name != null ? name.GetHashCode() : 0);
                 hash = -1640531527 + (nameHash + ((hash << 6) + (hash >> 2)));
                 hash = -1640531527 + (ping + ((hash << 6) + (hash >> 2)));
                 hash = -1640531527 + (status + ((hash << 6) + (hash >> 2)));
@@ -997,7 +991,7 @@ namespace RConClient
                 int hash = 0;
                 // Unit carries no data, so every instance gives the same hash, which matches
                 // Equals treating all instances as equal.
-                hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Unit>(comp, ((ConnectionException)this).Data0) + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Unit>(comp, Data0) + ((hash << 6) + (hash >> 2)));
                 return hash;
             }
             else
@@ -1029,7 +1023,7 @@ namespace RConClient
                     {
                         // Data0 is Unit, which holds no data, so any two ConnectionException
                         // instances compare equal here.
-                        return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Unit>(comp, ((ConnectionException)this).Data0, ((ConnectionException)other).Data0);
+                        return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Unit>(comp, Data0, ((ConnectionException)other).Data0);
                     }
                 }
                 else
@@ -1055,7 +1049,7 @@ namespace RConClient
                     }
                     else
                     {
-                        return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Unit>(((ConnectionException)this).Data0, ((ConnectionException)obj).Data0);
+                        return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Unit>(Data0, ((ConnectionException)obj).Data0);
                     }
                 }
                 else

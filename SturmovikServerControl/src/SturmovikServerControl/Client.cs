@@ -379,31 +379,29 @@ namespace SturmovikServerControl
 
 			public override Elt Invoke(FSharpList<Tuple<string, string, string>> results)
 			{
-				string name = "table";
 				FSharpList<Attr> attrs = FSharpList<Attr>.Cons(Attr.Create("class", "table"), FSharpList<Attr>.Empty);
 				IEnumerable<Doc> headerText = FSharpList<Doc>.Cons(Doc.TextNode("Date"), FSharpList<Doc>.Empty);
 				Attr[] array = new Attr[0];
-				Elt elt = Doc.Element("th", array, headerText);
+				Elt dateHeader = Doc.Element("th", array, headerText);
 				headerText = FSharpList<Doc>.Cons(Doc.TextNode("Name"), FSharpList<Doc>.Empty);
 				array = new Attr[0];
-				Elt elt2 = Doc.Element("th", array, headerText);
+				Elt nameHeader = Doc.Element("th", array, headerText);
 				headerText = FSharpList<Doc>.Cons(Doc.TextNode("Guid"), FSharpList<Doc>.Empty);
 				array = new Attr[0];
-				Elt elt3 = Doc.Element("th", array, headerText);
+				Elt guidHeader = Doc.Element("th", array, headerText);
 				headerText = FSharpList<Doc>.Cons(Doc.TextNode("Actions"), FSharpList<Doc>.Empty);
 				array = new Attr[0];
-				IEnumerable<Doc> headerCells = FSharpList<Doc>.Cons(elt, FSharpList<Doc>.Cons(elt2, FSharpList<Doc>.Cons(elt3, FSharpList<Doc>.Cons(Doc.Element("th", array, headerText), FSharpList<Doc>.Empty))));
+				IEnumerable<Doc> headerCells = FSharpList<Doc>.Cons(dateHeader, FSharpList<Doc>.Cons(nameHeader, FSharpList<Doc>.Cons(guidHeader, FSharpList<Doc>.Cons(Doc.Element("th", array, headerText), FSharpList<Doc>.Empty))));
 				array = new Attr[0];
 				IEnumerable<Doc> headerRows = FSharpList<Doc>.Cons(Doc.Element("tr", array, headerCells), FSharpList<Doc>.Empty);
 				array = new Attr[0];
-				Elt elt4 = Doc.Element("thead", array, headerRows);
+				Elt head = Doc.Element("thead", array, headerRows);
 				// ToList builds every row once, while the table is rendered. An empty result list
 				// gives an empty tbody under the header.
 				FSharpList<Doc> children = SeqModule.ToList<Doc>(new ResultRowsSequence(results, null, null, null, null, null, 0, null));
 				array = new Attr[0];
-				IEnumerable<Doc> tableChildren = FSharpList<Doc>.Cons(elt4, FSharpList<Doc>.Cons(Doc.Element("tbody", array, children), FSharpList<Doc>.Empty));
-				array = new Attr[0];
-				return Doc.Element(name, attrs, tableChildren);
+				IEnumerable<Doc> tableChildren = FSharpList<Doc>.Cons(head, FSharpList<Doc>.Cons(Doc.Element("tbody", array, children), FSharpList<Doc>.Empty));
+				return Doc.Element("table", attrs, tableChildren);
 			}
 		}
 

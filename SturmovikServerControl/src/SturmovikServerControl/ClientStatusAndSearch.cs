@@ -11,11 +11,11 @@ namespace SturmovikServerControl
             /// </summary>
             public override Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> Invoke(Microsoft.FSharp.Core.Unit unitVar)
             {
-                Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Collections.FSharpList<System.Tuple<string, string, string>>> a = SturmovikServerControl.Server.searchUser(Search.SearchView.GuidInput.Value, Search.SearchView.PatternInput.Value);
-                Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Collections.FSharpList<System.Tuple<string, string, string>>, Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit>> b = new ResultsVarSetter();
+                Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Collections.FSharpList<System.Tuple<string, string, string>>> computation = SturmovikServerControl.Server.searchUser(Search.SearchView.GuidInput.Value, Search.SearchView.PatternInput.Value);
+                Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Collections.FSharpList<System.Tuple<string, string, string>>, Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit>> binder = new ResultsVarSetter();
                 // Nothing is sent until the returned async is started. If searchUser throws,
                 // ResultsVarSetter is not reached.
-                return Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<Microsoft.FSharp.Core.Unit>((Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Control.AsyncActivation<Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Control.AsyncReturn>)new ResultsBindStep(a, b));
+                return Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<Microsoft.FSharp.Core.Unit>(new ResultsBindStep(computation, binder));
             }
         }
 
@@ -35,10 +35,10 @@ namespace SturmovikServerControl
             {
                 // Delay keeps the search body from running until Start runs it, so the inputs are
                 // read at click time.
-                Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> a = Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Microsoft.FSharp.Core.Unit>((Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit>>)new SturmovikServerControl.Client.SearchWorkflow());
+                Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> computation = Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Microsoft.FSharp.Core.Unit>(new SturmovikServerControl.Client.SearchWorkflow());
                 // A null option passes no cancellation token, so the default token applies. Start
                 // does not wait: the search finishes or fails after this handler has returned.
-                Microsoft.FSharp.Control.FSharpAsync.Start(a, (Microsoft.FSharp.Core.FSharpOption<global::System.Threading.CancellationToken>)null);
+                Microsoft.FSharp.Control.FSharpAsync.Start(computation, null);
                 // F# represents unit as null, so this is the unit result the handler type
                 // requires.
                 return null;
@@ -125,9 +125,9 @@ namespace SturmovikServerControl
                 WebSharper.UI.Next.Var.Set<string>(vStatus, status);
                 // This request starts only when the returned async runs, after the status is
                 // already written.
-                Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Collections.FSharpList<System.Tuple<string, string>>> a = SturmovikServerControl.Server.getPlayerList(instance);
-                Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Collections.FSharpList<System.Tuple<string, string>>, Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit>> b = new SturmovikServerControl.Client.PlayerListSetter(vPlayers);
-                return Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<Microsoft.FSharp.Core.Unit>((Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Control.AsyncActivation<Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Control.AsyncReturn>)new SturmovikServerControl.Client.PlayerListBind(a, b));
+                Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Collections.FSharpList<System.Tuple<string, string>>> computation = SturmovikServerControl.Server.getPlayerList(instance);
+                Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Collections.FSharpList<System.Tuple<string, string>>, Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit>> binder = new SturmovikServerControl.Client.PlayerListSetter(vPlayers);
+                return Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<Microsoft.FSharp.Core.Unit>(new SturmovikServerControl.Client.PlayerListBind(computation, binder));
             }
         }
 
@@ -186,12 +186,12 @@ namespace SturmovikServerControl
             {
                 // "%3.1f" keeps one decimal and pads to at least three characters. For example,
                 // 12.34 becomes "12.3" and 7 becomes "7.0".
-                WebSharper.UI.Next.Var.Set<string>(vSps, Microsoft.FSharp.Core.PrintfModule.PrintFormatToStringThen<Microsoft.FSharp.Core.FSharpFunc<float, string>>((Microsoft.FSharp.Core.PrintfFormat<Microsoft.FSharp.Core.FSharpFunc<float, string>, Microsoft.FSharp.Core.Unit, string, string>)new Microsoft.FSharp.Core.PrintfFormat<Microsoft.FSharp.Core.FSharpFunc<float, string>, Microsoft.FSharp.Core.Unit, string, string, float>("%3.1f")).Invoke(sps));
+                WebSharper.UI.Next.Var.Set<string>(vSps, Microsoft.FSharp.Core.PrintfModule.PrintFormatToStringThen<Microsoft.FSharp.Core.FSharpFunc<float, string>>(new Microsoft.FSharp.Core.PrintfFormat<Microsoft.FSharp.Core.FSharpFunc<float, string>, Microsoft.FSharp.Core.Unit, string, string, float>("%3.1f")).Invoke(sps));
                 // The rate is written before the status is requested. A failure further down
                 // leaves a fresh rate next to the older status and players.
-                Microsoft.FSharp.Control.FSharpAsync<string> a = SturmovikServerControl.Server.getStatus(instance);
-                Microsoft.FSharp.Core.FSharpFunc<string, Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit>> b = new SturmovikServerControl.Client.OnStatusReceived(instance, vStatus, vPlayers);
-                return Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<Microsoft.FSharp.Core.Unit>((Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Control.AsyncActivation<Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Control.AsyncReturn>)new SturmovikServerControl.Client.StatusBind(a, b));
+                Microsoft.FSharp.Control.FSharpAsync<string> computation = SturmovikServerControl.Server.getStatus(instance);
+                Microsoft.FSharp.Core.FSharpFunc<string, Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit>> binder = new SturmovikServerControl.Client.OnStatusReceived(instance, vStatus, vPlayers);
+                return Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<Microsoft.FSharp.Core.Unit>(new SturmovikServerControl.Client.StatusBind(computation, binder));
             }
         }
 
@@ -249,9 +249,9 @@ namespace SturmovikServerControl
             {
                 // A new request is built each time Invoke runs, so each round asks the server
                 // again rather than reusing an earlier answer.
-                Microsoft.FSharp.Control.FSharpAsync<float> a = SturmovikServerControl.Server.getSps(instance);
-                Microsoft.FSharp.Core.FSharpFunc<float, Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit>> b = new SturmovikServerControl.Client.OnSpsReceived(instance, vStatus, vSps, vPlayers);
-                return Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<Microsoft.FSharp.Core.Unit>((Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Control.AsyncActivation<Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Control.AsyncReturn>)new SturmovikServerControl.Client.SpsBind(a, b));
+                Microsoft.FSharp.Control.FSharpAsync<float> computation = SturmovikServerControl.Server.getSps(instance);
+                Microsoft.FSharp.Core.FSharpFunc<float, Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit>> binder = new SturmovikServerControl.Client.OnSpsReceived(instance, vStatus, vSps, vPlayers);
+                return Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<Microsoft.FSharp.Core.Unit>(new SturmovikServerControl.Client.SpsBind(computation, binder));
             }
         }
 
@@ -273,9 +273,9 @@ namespace SturmovikServerControl
             public override Microsoft.FSharp.Core.Unit Invoke(Microsoft.FSharp.Core.Unit unitVar)
             {
                 // Nothing here waits for or reads the outcome of this call.
-                Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> a = SturmovikServerControl.Server.sendOffLoadServerInput(instance);
+                Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> computation = SturmovikServerControl.Server.sendOffLoadServerInput(instance);
                 // As in the search handler, a null option means the default cancellation token.
-                Microsoft.FSharp.Control.FSharpAsync.Start(a, (Microsoft.FSharp.Core.FSharpOption<global::System.Threading.CancellationToken>)null);
+                Microsoft.FSharp.Control.FSharpAsync.Start(computation, null);
                 return null;
             }
         }
@@ -312,8 +312,7 @@ namespace SturmovikServerControl
 
             public override Microsoft.FSharp.Control.AsyncReturn Invoke(Microsoft.FSharp.Control.AsyncActivation<Microsoft.FSharp.Core.Unit> ctxt)
             {
-                Microsoft.FSharp.Core.Unit a = default(Microsoft.FSharp.Core.Unit);
-                return ctxt.OnSuccess(a);
+                return ctxt.OnSuccess(null);
             }
         }
 
@@ -331,7 +330,7 @@ namespace SturmovikServerControl
 
             public override Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> Invoke(Microsoft.FSharp.Core.Unit result)
             {
-                return Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<Microsoft.FSharp.Core.Unit>((Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Control.AsyncActivation<Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Control.AsyncReturn>)new SturmovikServerControl.Client.SucceedUnit());
+                return Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<Microsoft.FSharp.Core.Unit>(new SturmovikServerControl.Client.SucceedUnit());
             }
         }
 
@@ -376,9 +375,9 @@ namespace SturmovikServerControl
                 // 60000 ms is 60 s. The wait starts only after the update has finished, so the gap
                 // between round starts is 60 s plus the round's own run time. For example, a round
                 // taking 2 s gives about 62 s from one start to the next.
-                Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> a = Microsoft.FSharp.Control.FSharpAsync.Sleep((int)60000);
-                Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit>> b = new SturmovikServerControl.Client.ReturnAfterSleep();
-                return Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<Microsoft.FSharp.Core.Unit>((Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Control.AsyncActivation<Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Control.AsyncReturn>)new SturmovikServerControl.Client.DelayBind(a, b));
+                Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> computation = Microsoft.FSharp.Control.FSharpAsync.Sleep(60000);
+                Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit>> binder = new SturmovikServerControl.Client.ReturnAfterSleep();
+                return Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<Microsoft.FSharp.Core.Unit>(new SturmovikServerControl.Client.DelayBind(computation, binder));
             }
         }
 
@@ -427,8 +426,8 @@ namespace SturmovikServerControl
 
             public override Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> Invoke(Microsoft.FSharp.Core.Unit unitVar)
             {
-                Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit>> a = new SturmovikServerControl.Client.SleepOneMinute();
-                return Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<Microsoft.FSharp.Core.Unit>((Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Control.AsyncActivation<Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Control.AsyncReturn>)new SturmovikServerControl.Client.UpdateBind(update, a));
+                Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit>> binder = new SturmovikServerControl.Client.SleepOneMinute();
+                return Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<Microsoft.FSharp.Core.Unit>(new SturmovikServerControl.Client.UpdateBind(update, binder));
             }
         }
 
@@ -451,7 +450,7 @@ namespace SturmovikServerControl
                 // Delay wraps the body so While builds a fresh UpdateThenSleep computation for
                 // each iteration. An exception thrown by update propagates out of While and ends
                 // the loop.
-                return Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.While((Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, bool>)new SturmovikServerControl.Client.AlwaysTrue(), Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Microsoft.FSharp.Core.Unit>((Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit>>)new SturmovikServerControl.Client.UpdateThenSleep(update)));
+                return Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.While(new SturmovikServerControl.Client.AlwaysTrue(), Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Microsoft.FSharp.Core.Unit>(new SturmovikServerControl.Client.UpdateThenSleep(update)));
             }
         }
 
@@ -468,8 +467,7 @@ namespace SturmovikServerControl
 
             public override Microsoft.FSharp.Control.AsyncReturn Invoke(Microsoft.FSharp.Control.AsyncActivation<Microsoft.FSharp.Core.Unit> ctxt)
             {
-                Microsoft.FSharp.Core.Unit a = default(Microsoft.FSharp.Core.Unit);
-                return ctxt.OnSuccess(a);
+                return ctxt.OnSuccess(null);
             }
         }
 
@@ -487,7 +485,7 @@ namespace SturmovikServerControl
 
             public override Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> Invoke(Microsoft.FSharp.Core.Unit result)
             {
-                return Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<Microsoft.FSharp.Core.Unit>((Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Control.AsyncActivation<Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Control.AsyncReturn>)new SturmovikServerControl.Client.SucceedUnitAsync());
+                return Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<Microsoft.FSharp.Core.Unit>(new SturmovikServerControl.Client.SucceedUnitAsync());
             }
         }
 
@@ -536,9 +534,9 @@ namespace SturmovikServerControl
             {
                 // The 24 and the reason "Manual ban for a day" go to the server side by side, so a
                 // change to one should be matched in the other.
-                Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> a = SturmovikServerControl.Server.banUser(playerId, 24, "Manual ban for a day");
-                Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit>> b = new SturmovikServerControl.Client.ReturnAfterBan();
-                return Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<Microsoft.FSharp.Core.Unit>((Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Control.AsyncActivation<Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Control.AsyncReturn>)new SturmovikServerControl.Client.BanBind(a, b));
+                Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> computation = SturmovikServerControl.Server.banUser(playerId, 24, "Manual ban for a day");
+                Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit>> binder = new SturmovikServerControl.Client.ReturnAfterBan();
+                return Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<Microsoft.FSharp.Core.Unit>(new SturmovikServerControl.Client.BanBind(computation, binder));
             }
         }
 
