@@ -21,8 +21,8 @@ namespace SturmovikServerControl
         // every other tag fall through to mission scheduling.
         switch(vChoice.Value.Tag) {
           case 2: { // broadcast
-            string mission = vBroadcast.Value;
-            var r = Server.scheduleBroadcast(serverInstance, time, mission);
+            string message = vBroadcast.Value;
+            var r = Server.scheduleBroadcast(serverInstance, time, message);
             act = AsyncPrimitives.MakeAsync<Unit>( new BindBroadcastResultAsync( r, new BroadcastScheduleResultHandler( vStatus ) ) );
           }; break;
           case 1: { // terminate

@@ -38,8 +38,8 @@ namespace SturmovikServerControl
             int idx = action.Item2;
             DateTime time = action.Item3;
             string path = action.Item4;
-            string msg = SerializeTime(time);
-            return Tuple.Create(Tuple.Create(server, idx), msg, string.Format("{0}: {1}", server, path));
+            string timeText = SerializeTime(time);
+            return Tuple.Create(Tuple.Create(server, idx), timeText, string.Format("{0}: {1}", server, path));
         }
 
         [Remote]
@@ -52,21 +52,21 @@ namespace SturmovikServerControl
             {
                 // The snapshot of scheduler.Actions is taken when the async runs, so repeated runs
                 // can list different missions.
-                var msg = ListModule.Map(
+                var entries = ListModule.Map(
                     FuncConvert.FromFunc<Tuple<string, int, DateTime, string>, Tuple<Tuple<string, int>, string, string>>(ScheduledActionMapper),
                     ServerState.Scheduler.Actions);
-                return ExtraTopLevelOperators.DefaultAsyncBuilder.Return(msg);
+                return ExtraTopLevelOperators.DefaultAsyncBuilder.Return(entries);
             });
         }
 
         [Rpc]
         public static FSharpAsync<Unit> scheduledMission(Tuple<string, int> idx, IContext context)
         {
-            string missionName = idx.Item1;
+            string server = idx.Item1;
             int slotIndex = idx.Item2;
             debug(
                 "Server.scheduledMission",
-                string.Format("Cancelling scheduled mission {0}, {1}", missionName, slotIndex));
+                string.Format("Cancelling scheduled mission {0}, {1}", server, slotIndex));
             return DelayAsync(() =>
                 BindAsync(context.UserSession.GetLoggedInUser(), user =>
                 {
@@ -74,7 +74,7 @@ namespace SturmovikServerControl
                     // entry records the refusal.
                     if (ServerState.isAdmin(user))
                     {
-                        ServerState.Scheduler.Cancel(missionName, slotIndex);
+                        ServerState.Scheduler.Cancel(server, slotIndex);
                         return ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
                     }
                     info("Server.scheduledMission", "User not admin");
